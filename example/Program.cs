@@ -82,6 +82,8 @@ public sealed class Host : IDisposable {
 				break;
 			case ("quickmatch", "on" or "off"):
 				chat.inQuickMatch = arg == "on";
+				// A quick match over, the game is back in its own lobby.
+				if (arg == "off") chat.lobbyManager.Lobby = "lobby";
 				break;
 			case ("leave", ""):
 				player.gameObject.SetActive(false);
