@@ -69,7 +69,7 @@ public static class QuickWheelConfig {
 			"How far (in mouse counts, roughly pixels) you need to move to highlight a slice. Shown as the inner circle on the wheel.",
 			new AcceptableValueRange<float>(5f, 300f)));
 
-		SlotCount = config.Bind(DisplaySection, "Slot Count", 8, new ConfigDescription(
+		SlotCount = config.Bind(DisplaySection, "Slot Count", MaxSlots, new ConfigDescription(
 			"How many slices the wheel has. Uses the first N phrases.", new AcceptableValueList<int>(2, 3, 4, 6, 8)));
 		WheelSize = config.Bind(DisplaySection, "Wheel Size", 360f, new ConfigDescription(
 			"Wheel diameter in pixels.", new AcceptableValueRange<float>(200f, 800f)));

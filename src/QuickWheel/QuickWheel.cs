@@ -384,7 +384,7 @@ public class Plugin : BaseUnityPlugin {
 		}
 		if (key >= KeyCode.A && key <= KeyCode.Z) return $"<Keyboard>/{char.ToLowerInvariant((char)key)}";
 		// Alpha0-9 are the digit-row keys, whose controls are named by the digit.
-		if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return $"<Keyboard>/{(int)key - 48}";
+		if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return $"<Keyboard>/{key - KeyCode.Alpha0}";
 		if (key >= KeyCode.F1 && key <= KeyCode.F12) return $"<Keyboard>/{key.ToString().ToLowerInvariant()}";
 		return null;
 	}
