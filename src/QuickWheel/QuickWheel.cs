@@ -57,8 +57,8 @@ public class Plugin : BaseUnityPlugin {
 	bool trackOwner;
 	float previewUntil = -1f;
 
-	LobbyChatUILogic chatRef;
-	PauseManager pmRef;
+	LobbyChatUILogic chat;
+	PauseManager pauseManager;
 	bool fireRestorePending;
 
 	FileSystemWatcher configWatcher;
@@ -94,13 +94,11 @@ public class Plugin : BaseUnityPlugin {
 
 		// Cached after the first lookup; FindObjectOfType runs again only while the reference is
 		// null, which also covers a destroyed object since Unity's null check treats it as null.
-		if (chatRef == null) chatRef = LobbyChatUILogic.Instance != null ? LobbyChatUILogic.Instance : FindObjectOfType<LobbyChatUILogic>();
-		if (pmRef == null) pmRef = PauseManager.Instance != null ? PauseManager.Instance : FindObjectOfType<PauseManager>();
-		var chat = chatRef;
-		var pm = pmRef;
+		if (chat == null) chat = LobbyChatUILogic.Instance != null ? LobbyChatUILogic.Instance : FindObjectOfType<LobbyChatUILogic>();
+		if (pauseManager == null) pauseManager = PauseManager.Instance != null ? PauseManager.Instance : FindObjectOfType<PauseManager>();
 		// All of these must hold for the wheel to open or stay open; losing any of them closes an
 		// open wheel on the next frame.
-		bool inRun = chat != null && pm != null && !pm.inMainMenu && !pm.pause && !pm.chatting;
+		bool inRun = chat != null && pauseManager != null && !pauseManager.inMainMenu && !pauseManager.pause && !pauseManager.chatting;
 
 		var openKey = QuickWheelConfig.OpenKey.Value;
 		bool holdMode = QuickWheelConfig.Open.Value == OpenMode.Hold;
@@ -109,7 +107,7 @@ public class Plugin : BaseUnityPlugin {
 		// a player that no longer exists.
 		if (!inRun || wheelOpen && !OwnerAlive()) {
 			if (wheelOpen) Close();
-			else if (KeyDown(openKey)) Log.LogInfo($"Wheel not opened: chat={chat != null} pauseManager={pm != null} mainMenu={pm?.inMainMenu} paused={pm?.pause} typing={pm?.chatting}");
+			else if (KeyDown(openKey)) Log.LogInfo($"Wheel not opened: chat={chat != null} pauseManager={pauseManager != null} mainMenu={pauseManager?.inMainMenu} paused={pauseManager?.pause} typing={pauseManager?.chatting}");
 			return;
 		}
 
