@@ -34,7 +34,7 @@ internal static class ModMenuBridge {
 [BepInPlugin("exampledev.straftat.quickwheel", "QuickWheel", "1.1.0")]
 [BepInDependency(ModMenuBridge.Guid, BepInDependency.DependencyFlags.SoftDependency)]
 public class Plugin : BaseUnityPlugin {
-	internal static new ManualLogSource Log;
+	internal static ManualLogSource Log;
 
 	const float PreviewAlpha = 0.45f;
 	const float PreviewSpinSpeed = 120f;
