@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using BepInEx;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
@@ -10,7 +11,7 @@ using ModMenu.Api;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
-[assembly: System.Runtime.CompilerServices.IgnoresAccessChecksTo("Assembly-CSharp")]
+[assembly: IgnoresAccessChecksTo("Assembly-CSharp")]
 
 namespace QuickWheel;
 
@@ -186,10 +187,10 @@ public class Plugin : BaseUnityPlugin {
 	}
 
 	// NoInlining keeps the assembly reference out of Plugin, so its absence never arrives as a TypeLoadException.
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+	[MethodImpl(MethodImplOptions.NoInlining)]
 	static bool ModMenuPageOpen() => ModMenuBridge.PageOpen;
 
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+	[MethodImpl(MethodImplOptions.NoInlining)]
 	static void RegisterWithModMenu() => ModMenuBridge.Register();
 
 	void OnSettingChanged(object sender, SettingChangedEventArgs e) {
